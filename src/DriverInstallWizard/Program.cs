@@ -115,8 +115,9 @@ namespace DriverInstallWizard
                     printerInfo = new Printer._8100Xe.Info();
                     break;
 
-                // No known INF was found. The busy dialog is not cancelled here before returning.
+                // No known INF was found.
                 default:
+                    bw.CancelAsync();
                     MessageBox.Show("No INF file", "Installation Wizard", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
             }

@@ -32,6 +32,12 @@ namespace DriverInstallWizard.Interop
         [DllImport("winspool.drv", CharSet = CharSet.Auto, SetLastError = true)]
         public static extern int DeleteMonitor(string pName, string pEnvironment, string pMonitorName);
 
+        /// <summary>
+        /// Folders for SHGetSpecialFolderPath: System32, and the 32-bit system folder on a 64-bit OS.
+        /// </summary>
+        public const int CSIDL_SYSTEM = 0x25;
+        public const int CSIDL_SYSTEMX86 = 0x29;
+
         [DllImport("shell32.dll")]
         public static extern int SHGetSpecialFolderPath(IntPtr hwndOwner, StringBuilder lpszPath, int nFolder, int fCreate);
 
@@ -86,6 +92,42 @@ namespace DriverInstallWizard.Interop
         #endregion
 
 #region DIFxAPI (drvinst.dll)
+        /// <summary>
+        /// DriverPackageUninstall flag that also deletes the package's files.
+        /// </summary>
+        public const int DRIVER_PACKAGE_DELETE_FILES = 0x20;
+
+        /// <summary>
+        /// The package's DIFxAPI32.dll. DriverPackageGetPath fills the caller's pre-padded string
+        /// in place, so strings go as UTF-16.
+        /// </summary>
+        private static class DIFx32
+        {
+            [DllImport("DIFxAPI32.dll", CharSet = CharSet.Unicode)]
+            public static extern int DriverPackagePreinstall(string DriverPackageInfPath, int Flags);
+
+            [DllImport("DIFxAPI32.dll", CharSet = CharSet.Unicode)]
+            public static extern int DriverPackageGetPath(string DriverPackageInfPath, string pDestInfPath, out int pNumOfChars);
+
+            [DllImport("DIFxAPI32.dll", CharSet = CharSet.Unicode)]
+            public static extern int DriverPackageUninstall(string DriverPackageInfPath, int Flags, IntPtr pInstallerInfo, out bool pNeedReboot);
+        }
+
+        /// <summary>
+        /// The package's DIFxAPI64.dll, bound as DIFx32.
+        /// </summary>
+        private static class DIFx64
+        {
+            [DllImport("DIFxAPI64.dll", CharSet = CharSet.Unicode)]
+            public static extern int DriverPackagePreinstall(string DriverPackageInfPath, int Flags);
+
+            [DllImport("DIFxAPI64.dll", CharSet = CharSet.Unicode)]
+            public static extern int DriverPackageGetPath(string DriverPackageInfPath, string pDestInfPath, out int pNumOfChars);
+
+            [DllImport("DIFxAPI64.dll", CharSet = CharSet.Unicode)]
+            public static extern int DriverPackageUninstall(string DriverPackageInfPath, int Flags, IntPtr pInstallerInfo, out bool pNeedReboot);
+        }
+
         /// <summary>
         /// Picks the DIFx binding that matches the process bitness. IntPtr.Size is 8 only in a
         /// 64-bit process.

@@ -616,5 +616,90 @@ namespace DriverInstallWizard.Printer.Kiaro200
 				return false;
 			}
 		}
+
+		/// <summary>
+		/// Language Monitor component
+		/// </summary>
+		internal class LanguageMonitor : DriverInstallWizard.Printer.Kiaro200.Component
+		{
+			protected string langMonDll;
+			protected string _name;
+
+			/// <summary>
+			/// Create a new Language Monitor component
+			/// </summary>
+			public LanguageMonitor()
+			{
+				_name = "FenmeNo Kiaro! 200 Language Monitor";
+
+				// Common path to Windows\System32
+				StringBuilder str = new StringBuilder(255);
+				Interop.InteropWrapper.SHGetSpecialFolderPath(IntPtr.Zero, str, Interop.InteropWrapper.CSIDL_SYSTEM, 0);
+				this.langMonDll = str.ToString() + @"\kiaro200mon.dll";
+			}
+
+			/// <summary>
+			/// Name of component
+			/// </summary>
+			public string Name
+			{
+				get
+				{
+					return _name;
+				}
+			}
+
+			/// <summary>
+			/// Detect if the component is installed
+			/// </summary>
+			/// <returns>True if the component is installed</returns>
+			public bool IsInstalled()
+			{
+				// Presence of the monitor DLL alone decides installed.
+				return File.Exists(langMonDll);
+			}
+
+			/// <summary>
+			/// Uninstall component
+			/// </summary>
+			/// <returns>True if the component is uninstalled</returns>
+			public bool Uninstall()
+			{
+				// The monitor is deleted between spooler restarts so the DLL is unlocked before
+				// deletion.
+				Utility.RestartSpooler();
+				Interop.InteropWrapper.DeleteMonitor(null, null, "FenmeNo Kiaro 200 Language Monitor");
+				Utility.RestartSpooler();
+				Utility.DeleteFile(langMonDll);
+				return IsInstalled();
+			}
+
+			/// <summary>
+			/// Is the component needed for a full install
+			/// </summary>
+			/// <returns>True, if this component is needed for a full install</returns>
+			public bool NeededForFullInstall()
+			{
+				return true;
+			}
+
+			/// <summary>
+			/// Should the component be counted towards a partial install?
+			/// </summary>
+			/// <returns>True, if the component counts towards a partial install</returns>
+			public bool CountsTowardsPartialInstall()
+			{
+				return false;
+			}
+
+			/// <summary>
+			/// Should the component be counted towards a legacy install?
+			/// </summary>
+			/// <returns>True, if the component counts towards a legacy install</returns>
+			public bool CountsTowardsLegacyInstall()
+			{
+				return false;
+			}
+		}
 	}
 }

@@ -10,7 +10,6 @@ using DriverInstallWizard.Printer.Kiaro50.Components;
 using DriverInstallWizard.Interop;
 
 using FlexFieldControlLib;
-using RENMEVANControls;
 using Microsoft.Win32;
 using System.Threading;
 using System.Windows.Forms;

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+
+namespace Solid.State
+{
+   /// <summary>
+   /// A state machine whose states are types. The first configured state is the start state. Each
+   /// state type gets one instance, created on its first entry and kept for the machine's life.
+   /// </summary>
+   public class SolidMachine<TTrigger>
+   {
+      private object _context;
+      private List<StateConfiguration> _states = new List<StateConfiguration>();
+      private Dictionary<Type, ISolidState> _instances = new Dictionary<Type, ISolidState>();
+      private Type _currentState;
+
+      public SolidMachine(object context)
+      {
+         _context = context;
+      }
+
+      /// <summary>
+      /// Raised after the target state has been entered.
+      /// </summary>
+      public event EventHandler<TransitionedEventArgs> Transitioned;
+
+      public ISolidState CurrentState
+      {
+         get { return _currentState == null ? null : GetInstance(_currentState); }
+      }
+
+      /// <summary>
+      /// Returns the configuration of a state, adding the state on the first call.
+      /// </summary>
+      public StateConfiguration State<TState>() where TState : ISolidState
+      {
+         StateConfiguration state = _states.Find(s => s.StateType == typeof(TState));
+         if (state == null)
+         {
+            state = new StateConfiguration(this, typeof(TState));
+            _states.Add(state);
+         }
+         return state;
+      }
+
+      /// <summary>
+      /// Enters the first configured state.
+      /// </summary>
+      public void Start()
+      {
+         GoTo(_states[0].StateType);
+      }
+
+      /// <summary>
+      /// Moves along the first transition of the current state for this trigger whose guard holds.
+      /// Without one, nothing happens.
+      /// </summary>
+      public void Trigger(TTrigger trigger)
+      {
+         StateConfiguration state = _states.Find(s => s.StateType == _currentState);
+         if (state == null)
+            return;
+
+         foreach (Transition transition in state.Transitions)
+         {
+            if (EqualityComparer<TTrigger>.Default.Equals(transition.Trigger, trigger) &&
+               (transition.Guard == null || transition.Guard()))
+            {
+               GoTo(transition.TargetState);
+               return;
+            }
+         }
+      }
+
+      private void GoTo(Type targetState)
+      {
+         Type sourceState = _currentState;
+         if (sourceState != null)
+            GetInstance(sourceState).Exiting(_context);
+
+         _currentState = targetState;
+         GetInstance(targetState).Entering(_context);
+
+         EventHandler<TransitionedEventArgs> handler = Transitioned;
+         if (handler != null)
+            handler(this, new TransitionedEventArgs(sourceState, targetState));
+      }
+
+      private ISolidState GetInstance(Type stateType)
+      {
+         ISolidState instance;
+         if (!_instances.TryGetValue(stateType, out instance))
+         {
+            instance = (ISolidState)Activator.CreateInstance(stateType);
+            _instances.Add(stateType, instance);
+         }
+         return instance;
+      }
+
+      public class StateConfiguration
+      {
+         private SolidMachine<TTrigger> _machine;
+         internal Type StateType;
+         internal List<Transition> Transitions = new List<Transition>();
+
+         internal StateConfiguration(SolidMachine<TTrigger> machine, Type stateType)
+         {
+            _machine = machine;
+            StateType = stateType;
+         }
+
+         public TransitionConfiguration On(TTrigger trigger)
+         {
+            return On(trigger, null);
+         }
+
+         public TransitionConfiguration On(TTrigger trigger, Func<bool> guard)
+         {
+            return new TransitionConfiguration(this, trigger, guard);
+         }
+
+         public StateConfiguration State<TState>() where TState : ISolidState
+         {
+            return _machine.State<TState>();
+         }
+      }
+
+      public class TransitionConfiguration
+      {
+         private StateConfiguration _state;
+         private TTrigger _trigger;
+         private Func<bool> _guard;
+
+         internal TransitionConfiguration(StateConfiguration state, TTrigger trigger, Func<bool> guard)
+         {
+            _state = state;
+            _trigger = trigger;
+            _guard = guard;
+         }
+
+         public StateConfiguration GoesTo<TState>() where TState : ISolidState
+         {
+            _state.Transitions.Add(new Transition(_trigger, _guard, typeof(TState)));
+            return _state;
+         }
+      }
+
+      internal class Transition
+      {
+         internal TTrigger Trigger;
+         internal Func<bool> Guard;
+         internal Type TargetState;
+
+         internal Transition(TTrigger trigger, Func<bool> guard, Type targetState)
+         {
+            Trigger = trigger;
+            Guard = guard;
+            TargetState = targetState;
+         }
+      }
+   }
+}
