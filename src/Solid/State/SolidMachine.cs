@@ -53,7 +53,9 @@ namespace Solid.State
 
       /// <summary>
       /// Moves along the first transition of the current state for this trigger whose guard holds.
-      /// Without one, nothing happens.
+      /// The state is exited before the guards are asked, so they see what it stored on exit; when
+      /// none holds, the state is entered again. A trigger the state has no transition for does
+      /// nothing.
       /// </summary>
       public void Trigger(TTrigger trigger)
       {
@@ -61,23 +63,18 @@ namespace Solid.State
          if (state == null)
             return;
 
-         foreach (Transition transition in state.Transitions)
-         {
-            if (EqualityComparer<TTrigger>.Default.Equals(transition.Trigger, trigger) &&
-               (transition.Guard == null || transition.Guard()))
-            {
-               GoTo(transition.TargetState);
-               return;
-            }
-         }
+         List<Transition> transitions = state.Transitions.FindAll(t => EqualityComparer<TTrigger>.Default.Equals(t.Trigger, trigger));
+         if (transitions.Count == 0)
+            return;
+
+         GetInstance(_currentState).Exiting(_context);
+         Transition transition = transitions.Find(t => t.Guard == null || t.Guard());
+         GoTo(transition == null ? _currentState : transition.TargetState);
       }
 
       private void GoTo(Type targetState)
       {
          Type sourceState = _currentState;
-         if (sourceState != null)
-            GetInstance(sourceState).Exiting(_context);
-
          _currentState = targetState;
          GetInstance(targetState).Entering(_context);
 
