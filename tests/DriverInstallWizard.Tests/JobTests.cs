@@ -62,5 +62,226 @@ namespace DriverInstallWizard.Tests
             Assert.Equal(full, info.IsFullInstall());
             Assert.True(installer.IsInstalledDriverThisVersion());
         }
+
+        private static object Call(string method, params object[] args)
+        {
+            return typeof(Program).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        [Theory]
+        [InlineData("Kiaro50", "Kiaro50")]
+        [InlineData("Kiaro200", "Kiaro200")]
+        [InlineData("QL111", "QL111")]
+        [InlineData("Kiaro", "Kiaro")]
+        [InlineData("VivoTouch", "VivoTouch")]
+        [InlineData("4100Xe", "_4100Xe")]
+        [InlineData("8100Xe", "_8100Xe")]
+        public void ModelDetection(string package, string printerType)
+        {
+            Assert.Equal(printerType, Call("GetPrinterType", Host.LayOut(package)).ToString());
+        }
+
+        [Fact]
+        public void StartChecks()
+        {
+            Printer.Info info;
+            Printer.Installer installer = Installer("Kiaro200", out info);
+            Assert.True((bool)Call("IsSpoolerRunning"));
+            Assert.Empty(installer.GetMissingFiles());
+
+            File.WriteAllText(Path.Combine(Host.Machine, "spooler.txt"), "service|Stopped\n");
+            Assert.False((bool)Call("IsSpoolerRunning"));
+
+            File.Delete(Path.Combine(Host.Root, "packages", "Kiaro200", "shared", "FenmeNoMedia.exe"));
+            Assert.Equal(new[] { @"..\shared\FenmeNoMedia.exe" }, installer.GetMissingFiles());
+
+            Directory.Delete(Path.Combine(Host.Root, "packages", "Kiaro200", "64-bit"), true);
+            Assert.Equal("None", Call("GetPrinterType", Host.LayOut("Kiaro200") + @"..\").ToString());
+        }
+
+        [Theory]
+        [InlineData("Kiaro50", "00:80:92:01:00:50", "FenmeNo Kiaro 50", "Kiaro50_010050")]
+        [InlineData("Kiaro200", "00:80:92:01:02:00", "FenmeNo Kiaro 200D", "Kiaro200_010200")]
+        [InlineData("QL111", "00:80:92:01:01:11", "FenmeNo QL-111", "QL-111_010111")]
+        [InlineData("Kiaro", "00:80:92:01:00:01", "FenmeNo Kiaro D", "Kiaro_010001")]
+        public void NetworkInstallWithDiscovery(string model, string mac, string reported, string port)
+        {
+            Printer.Info info;
+            using (var wizard = new Wizard(Installer(model, out info), false))
+            {
+                wizard.Next<CommEthUsbPage>();
+                wizard.Check("ethernetRadio");
+                wizard.Next<CftDiscoveryPage>();
+                Assert.Equal(mac, wizard.Get<System.Windows.Forms.ListView>("printerList").SelectedItems[0].SubItems[2].Text);
+                wizard.Next<CftSetupPage>();
+                wizard.Check("radStatic");
+                wizard.Set("kiaroIPAddressBox", "192.0.2.77");
+                wizard.Next<CftConfirmPage>();
+                Assert.Equal(mac, wizard.Get<System.Windows.Forms.Label>("lblMACAddress").Text);
+                Assert.Equal("Off", wizard.Get<System.Windows.Forms.Label>("lblDHCP").Text);
+                Assert.Equal("192.0.2.77", wizard.Get<System.Windows.Forms.Label>("lblStaticIP").Text);
+                wizard.Set("printerNameBoxKiaro", "Front Desk");
+                wizard.Check("defaultPrinterChkBoxKiaro");
+                wizard.Next<FinishPage>();
+            }
+
+            Assert.Contains(Host.Lines("network.txt"), l => l.StartsWith(mac + "|" + reported) && l.EndsWith("|0|192.0.2.77|255.255.255.0|192.0.2.1"));
+            Assert.True(Host.Has("spooler.txt", "port|" + port + "|FenmeNo Kiaro (RENMEVAN) Network Port|192.0.2.77"));
+            Assert.True(Host.Has("spooler.txt", "printer|Front Desk|" + reported + "|" + port));
+            Assert.True(Host.Has("spooler.txt", "default|Front Desk"));
+            Assert.True(File.Exists(Path.Combine(Host.Machine, "Windows", "System32", "cftnwmon_ql.dll")));
+            Assert.True(info.IsFullInstall());
+        }
+
+        [Theory]
+        [InlineData("VivoTouch", "FenmeNo Vivo Touch", "VivoTouch_192_0_2_60")]
+        [InlineData("4100Xe", "RENMEVAN-4100 Xe", "RENMEVAN4100Xe_192_0_2_60")]
+        [InlineData("8100Xe", "RENMEVAN-8100 Xe", "RENMEVAN8100Xe_192_0_2_60")]
+        public void NetworkInstall(string model, string modelName, string port)
+        {
+            Printer.Info info;
+            using (var wizard = new Wizard(Installer(model, out info), false))
+            {
+                wizard.Next<BasePage>();
+                wizard.Check("ethernetRadio");
+                wizard.Next<SetupEthPage>();
+                wizard.Set("ipAddressBox", "192.0.2.60");
+                wizard.Set("printerNameBox", "Lab");
+                wizard.Check("defaultPrinterCheckBox");
+                wizard.Next<FinishPage>();
+            }
+
+            Assert.True(Host.Has("spooler.txt", "port|" + port + "|Standard TCP/IP Port|192.0.2.60"));
+            Assert.True(Host.Has("spooler.txt", "printer|Lab|" + modelName + "|" + port));
+            Assert.True(Host.Has("spooler.txt", "default|Lab"));
+            Assert.True(info.IsFullInstall());
+        }
+
+        [Theory]
+        [InlineData("4100Xe", "RENMEVAN-4100 Xe")]
+        [InlineData("8100Xe", "RENMEVAN-8100 Xe")]
+        public void ParallelInstall(string model, string modelName)
+        {
+            Printer.Info info;
+            using (var wizard = new Wizard(Installer(model, out info), false))
+            {
+                wizard.Next<CommEthUsbLptPage>();
+                wizard.Check("lptRadio");
+                wizard.Next<SetupLptPage>();
+                wizard.Get<System.Windows.Forms.ListBox>("portList").SelectedItem = "LPT2:";
+                wizard.Set("printerNameBox", "Back Office");
+                wizard.Next<FinishPage>();
+            }
+
+            Assert.True(Host.Has("spooler.txt", "printer|Back Office|" + modelName + "|LPT2:"));
+            Assert.True(info.IsFullInstall());
+        }
+
+        [Fact]
+        public void AddPrinter()
+        {
+            Printer.Info info;
+            Printer.Installer installer = Installer("4100Xe", out info);
+            installer.Install(new InstallerDataSet { Installer = installer, CommType = CommunicationType.USB });
+            Assert.True(info.IsFullInstall() && installer.IsInstalledDriverThisVersion());
+
+            using (var wizard = new Wizard(installer, true))
+            {
+                Assert.IsType<CommEthLptPage>(wizard.Page);
+                wizard.Check("lptRadio");
+                wizard.Next<SetupLptPage>();
+                wizard.Set("printerNameBox", "Second");
+                wizard.Next<FinishPage>();
+            }
+
+            Assert.Single(Host.Lines("spooler.txt"), l => l.StartsWith("printer|"));
+            Assert.True(Host.Has("spooler.txt", "printer|Second|RENMEVAN-4100 Xe|LPT1:"));
+        }
+
+        [Theory]
+        [InlineData("Kiaro50")]
+        [InlineData("Kiaro200")]
+        [InlineData("QL111")]
+        [InlineData("Kiaro")]
+        [InlineData("VivoTouch")]
+        [InlineData("4100Xe")]
+        [InlineData("8100Xe")]
+        public void Uninstall(string model)
+        {
+            Printer.Info info;
+            Printer.Installer installer = Installer(model, out info);
+            installer.Install(new InstallerDataSet { Installer = installer, CommType = CommunicationType.USB });
+            Assert.NotEmpty(info.InstalledComponentNames());
+
+            UninstallDialog dialog = new UninstallDialog(info);
+            System.Windows.Forms.Application.Run(dialog);
+
+            Assert.True(dialog.success);
+            Assert.Empty(info.InstalledComponentNames());
+            Assert.Empty(Host.Staged());
+            Assert.Null(Host.Value(installer.ModelName, "INFPath"));
+        }
+
+        [Fact]
+        public void Discovery()
+        {
+            string model = new Printer.Kiaro200.Installer(Host.LayOut("Kiaro200")).ModelName;
+            Func<string, Interop.InteropWrapper.DISCOVERY_INFO_LIST[]> scan = ip =>
+            {
+                var progress = new InstallUI.Dialogs.DiscoveryProgress(model, ip, null);
+                progress.ShowDialog();
+                return progress.GetDiscoveredPrinters();
+            };
+
+            var found = scan(null).Single();
+            Assert.Equal("00:80:92:01:02:00", Interop.InteropWrapper.GetMACAddressFromDiscoveryInfo(found.di));
+            Assert.Equal("K200-0002", found.sSerial.TrimEnd('\0'));
+            Assert.Equal("192.0.2.51", Interop.InteropWrapper.GetIPAddressFromDiscoveryInfo(scan("192.0.2.51").Single().di));
+            Assert.Empty(scan("192.0.2.50"));
+
+            File.WriteAllText(Path.Combine(Host.Machine, "network.txt"), "");
+            Assert.Empty(scan(null));
+        }
+
+        /// <summary>
+        /// The pages each installer's machine goes through, as MainForm builds and runs it; the
+        /// radio button checked on the connection page decides between the Next transitions.
+        /// </summary>
+        [Theory]
+        [InlineData("Kiaro50", false, "usbRadio", "WelcomePage CommEthUsbPage InstallingPage FinishPage")]
+        [InlineData("Kiaro50", false, "ethernetRadio", "WelcomePage CommEthUsbPage CftDiscoveryPage CftSetupPage CftConfirmPage InstallingPage FinishPage")]
+        [InlineData("QL111", true, null, "CftDiscoveryPage CftSetupPage CftConfirmPage InstallingPage FinishPage")]
+        [InlineData("4100Xe", false, "lptRadio", "WelcomePage CommEthUsbLptPage SetupLptPage InstallingPage FinishPage")]
+        [InlineData("8100Xe", false, "usbRadio", "WelcomePage CommEthUsbLptPage InstallingPage FinishPage")]
+        [InlineData("8100Xe", true, "ethernetRadio", "CommEthLptPage SetupEthPage InstallingPage FinishPage")]
+        [InlineData("VivoTouch", false, "ethernetRadio", "WelcomePage CommEthUsbPage SetupEthPage InstallingPage FinishPage")]
+        [InlineData("VivoTouch", true, null, "SetupEthPage InstallingPage FinishPage")]
+        public void PageFlow(string model, bool adding, string radio, string pages)
+        {
+            Printer.Info info;
+            Printer.Installer installer = Installer(model, out info);
+            var ids = new InstallerDataSet { Installer = installer, AddingNewPrinter = adding, CommType = installer.DefaultCommunication };
+            Solid.State.SolidMachine<WizardTrigger> machine = installer.GetInstallWizardStateMachine(ids);
+            var seen = new System.Collections.Generic.List<string>();
+            machine.Transitioned += (sender, e) => seen.Add(e.TargetState.Name);
+            machine.Start();
+
+            while (!(machine.CurrentState is FinishPage))
+            {
+                var page = (System.Windows.Forms.Control)machine.CurrentState;
+                var choice = radio == null ? null : page.Controls.Find(radio, true).FirstOrDefault() as System.Windows.Forms.RadioButton;
+                if (choice != null)
+                    choice.Checked = true;
+                machine.Trigger(machine.CurrentState is InstallingPage ? WizardTrigger.AutoNext : WizardTrigger.Next);
+            }
+            Assert.Equal(pages, string.Join(" ", seen));
+
+            machine.Trigger(WizardTrigger.Cancel);
+            Assert.IsType<FinishPage>(machine.CurrentState);
+            machine.Trigger(WizardTrigger.Finish);
+            Assert.IsType<InstallUI.States.ShutdownApplicationState>(machine.CurrentState);
+            // Application.Exit left a quit message for this thread's next message loop.
+            System.Windows.Forms.Application.DoEvents();
+        }
     }
 }
