@@ -349,6 +349,10 @@ namespace DriverInstallWizard
         /// </summary>
         static void bw_DisplayForm(object sender, DoWorkEventArgs e)
         {
+            // Mono's text drawing is not safe on two threads at once, and the main thread builds
+            // its own windows while this one runs, so under Mono no busy dialog is shown.
+            if (Type.GetType("Mono.Runtime") != null)
+                return;
             BackgroundWorker worker = sender as BackgroundWorker;
             BusyDialog bd = new BusyDialog();
             bd.Show();
