@@ -77,7 +77,7 @@ static int add_printer(const char *name, const char *path, const char *port, con
     }
 
     load("spooler.txt", &t);
-    if (find(&t, 0, "port", port) < 0 || find(&t, 0, "printer", name) >= 0 || (mon && !dll) ||
+    if (!*name || find(&t, 0, "port", port) < 0 || find(&t, 0, "printer", name) >= 0 || (mon && !dll) ||
         (dll && !find_source(h, dir, dll, src))) {
         drop(&t);
         return 1;
