@@ -105,7 +105,6 @@ namespace FlexFieldControlLib
                 int width = Width - ClientSize.Width + fields.Sum(field => field.Width) + separators.Sum(SeparatorWidth);
                 return new Size(width, fields[0].Height + 4 + Height - ClientSize.Height);
             }
-            set { }
         }
 
         public override string Text

@@ -10,7 +10,6 @@ namespace DriverInstallWizard.Printer.Kiaro
     class Info : DriverInstallWizard.Printer.Info
     {
         internal const String _modelName = "FenmeNo Kiaro";
-        internal const String _displayName = "FenmeNo Kiaro!";
 
         static protected Component[] components = new Component[]
         {
@@ -19,11 +18,6 @@ namespace DriverInstallWizard.Printer.Kiaro
             new Printer.Kiaro.Components.Printers(),
             new Printer.Kiaro.Components.Media(),
         };
-
-        public String DisplayName
-        {
-            get { return _displayName; }
-        }
 
         /// <summary>
         /// Only components flagged NeededForFullInstall count here; if none were flagged, All would
@@ -71,12 +65,6 @@ namespace DriverInstallWizard.Printer.Kiaro
                 return true;
 
             return false;
-        }
-
-        public Boolean PrintersInstalled()
-        {
-            Component comp = new Printer.Kiaro.Components.Printers();
-            return comp.IsInstalled();
         }
     }
 }

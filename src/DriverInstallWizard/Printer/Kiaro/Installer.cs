@@ -55,11 +55,6 @@ namespace DriverInstallWizard.Printer.Kiaro
 			get { return CommunicationType.USB; }
 		}
 
-		public override bool UseCftNetworkDiscovery()
-		{
-			return true;
-		}
-
 		public override void Install(InstallerDataSet ids)
 		{
 
@@ -122,24 +117,6 @@ namespace DriverInstallWizard.Printer.Kiaro
 			Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\FenmeNo Systems\\" + modelName);
 			regKey.SetValue("MediaProfiles", "1");
 			regKey.Close();
-		}
-
-		protected static void StoppedSpoolerCopy(string src, string dest)
-		{
-			// The spooler is stopped so that a DLL it holds loaded can be deleted and replaced; it
-			// is restarted even though the copy may overwrite in place.
-			System.ServiceProcess.ServiceController serSpooler = new System.ServiceProcess.ServiceController();
-			serSpooler.ServiceName = "Spooler";
-			serSpooler.MachineName = System.Windows.Forms.SystemInformation.ComputerName;
-			serSpooler.Stop();
-			serSpooler.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
-			// A fixed one-second pause after the Stopped status gives the process time to release
-			// its file handles before the delete.
-			System.Threading.Thread.Sleep(1000 /* msec */);
-			Utility.DeleteFile(dest);
-			System.IO.File.Copy(src, dest, true);
-			serSpooler.Start();
-			serSpooler.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
 		}
 
 		public override Solid.State.SolidMachine<InstallUI.WizardTrigger> GetInstallWizardStateMachine(InstallerDataSet context)

@@ -11,9 +11,6 @@ namespace DriverInstallWizard.Printer.QL111
 		// Model name
 		internal const string _modelName = "FenmeNo QL-111";
 
-		// Display name
-		internal const string _displayName = "FenmeNo QL-111";
-
 		// Components
 		protected static DriverInstallWizard.Printer.Component[] components
 			= {
@@ -21,14 +18,6 @@ namespace DriverInstallWizard.Printer.QL111
 				new DriverInstallWizard.Printer.QL111.Components.Driver(),
 				new DriverInstallWizard.Printer.QL111.Components.Printers()
 			};
-
-		public string DisplayName
-		{
-			get
-			{
-				return _displayName;
-			}
-		}
 
 		/// <summary>
 		/// Determine if all needed components are installed
@@ -98,16 +87,6 @@ namespace DriverInstallWizard.Printer.QL111
 			// Success means the install is neither full nor partial, so a port monitor still used
 			// by another model's ports can remain.
 			return (!IsFullInstall() && !IsPartialInstall());
-		}
-
-		/// <summary>
-		/// Are there printers installed
-		/// </summary>
-		/// <returns>True, if the printers are installed</returns>
-		public bool PrintersInstalled()
-		{
-			Component comp = new QL111.Components.Printers();
-			return comp.IsInstalled();
 		}
 	}
 }

@@ -10,7 +10,6 @@ namespace DriverInstallWizard.Printer.VivoTouch
     class Info : Printer.Info
     {
         internal const string _modelName = "FenmeNo Vivo Touch";
-        internal const string _displayName = "FenmeNo Vivo! Touch";
 
         /// <summary>
         /// Order matters: Uninstall walks this array in reverse, removing printers, then the
@@ -22,14 +21,6 @@ namespace DriverInstallWizard.Printer.VivoTouch
             new Components.Printers(),
         };
 
-
-        public string DisplayName
-        {
-            get
-            {
-                return _displayName;
-            }
-        }
 
         public bool IsFullInstall()
         {
@@ -61,13 +52,6 @@ namespace DriverInstallWizard.Printer.VivoTouch
 
             // True only when neither a full nor a partial install is still detected.
             return !IsFullInstall() && !IsPartialInstall();
-        }
-
-        public bool PrintersInstalled()
-        {
-            // A fresh instance checks printers alone, independent of the shared array.
-            Component comp = new Components.Printers();
-            return comp.IsInstalled();
         }
     }
 }

@@ -3,10 +3,6 @@ using DriverInstallWizard.InstallUI;
 using DriverInstallWizard.InstallUI.Pages;
 using DriverInstallWizard.InstallUI.States;
 using Solid.State;
-using System.IO;
-using System.Windows.Forms;
-using System.Threading;
-using System.ServiceProcess;
 
 namespace DriverInstallWizard.Printer.VivoTouch
 {
@@ -68,28 +64,6 @@ namespace DriverInstallWizard.Printer.VivoTouch
                 var vcredist = exePath + "vcredist_x86.exe";
                 Utility.RunCommand(vcredist, "/q");
             }
-        }
-
-        /// <summary>
-        /// Stops the spooler, replaces dest, then restarts it; blocks until each status is reached.
-        /// </summary>
-        protected static void StoppedSpoolerCopy(string src, string dest)
-        {
-            var spooler = new ServiceController();
-            spooler.ServiceName = "Spooler";
-            spooler.MachineName = SystemInformation.ComputerName;
-
-            spooler.Stop();
-            spooler.WaitForStatus(ServiceControllerStatus.Stopped);
-
-            // need delay as the spooler does not immediately release the file on stop.
-            //
-            Thread.Sleep(1000);
-            Utility.DeleteFile(dest);
-            File.Copy(src, dest, true);
-
-            spooler.Start();
-            spooler.WaitForStatus(ServiceControllerStatus.Running);
         }
 
         /// <summary>

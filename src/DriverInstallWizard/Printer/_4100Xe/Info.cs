@@ -10,7 +10,6 @@ namespace DriverInstallWizard.Printer._4100Xe
     class Info : Printer.Info
     {
         internal const string _modelName = "RENMEVAN-4100 Xe";
-        internal const string _displayName = "RENMEVAN-4100 Xe";
 
         /// <summary>
         /// Order matters: Uninstall walks this array in reverse, removing printers, then the
@@ -22,14 +21,6 @@ namespace DriverInstallWizard.Printer._4100Xe
             new Components.Printers(),
         };
 
-
-        public string DisplayName
-        {
-            get
-            {
-                return _displayName;
-            }
-        }
 
         public bool IsFullInstall()
         {
@@ -61,13 +52,6 @@ namespace DriverInstallWizard.Printer._4100Xe
 
             // True only when neither a full nor a partial install is still detected.
             return !IsFullInstall() && !IsPartialInstall();
-        }
-
-        public bool PrintersInstalled()
-        {
-            // A fresh instance checks printers alone, independent of the shared array.
-            Component comp = new Components.Printers();
-            return comp.IsInstalled();
         }
     }
 }
