@@ -123,29 +123,59 @@ namespace DriverInstallWizard.Tests
     }
 
     /// <summary>
+    /// Answers this thread's modal windows as a user would: each message box is recorded and
+    /// answered with Answer, and any other window is handed to Handle.
+    /// </summary>
+    class Watcher : IDisposable
+    {
+        public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
+        public DialogResult Answer = DialogResult.OK;
+        public Action<Form> Handle = delegate { };
+        private Timer _timer = new Timer();
+
+        public Watcher()
+        {
+            _timer.Interval = 100;
+            _timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+                {
+                    if (form.GetType().Name != "MessageBoxForm")
+                    {
+                        Handle(form);
+                        continue;
+                    }
+                    Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+                    form.DialogResult = Answer;
+                }
+            };
+            _timer.Start();
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
+        }
+    }
+
+    /// <summary>
     /// Drives the wizard window as a user does: its buttons and the controls of the page shown.
     /// </summary>
     class Wizard : IDisposable
     {
         public readonly MainForm Form;
+        public readonly Watcher Watcher = new Watcher();
+
         /// <summary>
         /// The texts of the message boxes shown, each closed as it appears.
         /// </summary>
-        public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
-        private Timer _watcher = new Timer();
+        public System.Collections.Generic.List<string> Messages
+        {
+            get { return Watcher.Messages; }
+        }
 
         public Wizard(Printer.Installer installer, bool addingNewPrinter)
         {
-            _watcher.Interval = 100;
-            _watcher.Tick += delegate
-            {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    Messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                    box.Close();
-                }
-            };
-            _watcher.Start();
             Form = new MainForm(installer, addingNewPrinter);
             Form.Show();
             Host.Until(() => Page != null, "the first page");
@@ -184,15 +214,28 @@ namespace DriverInstallWizard.Tests
         /// </summary>
         public void Next<TPage>()
         {
+            Next(typeof(TPage));
+        }
+
+        public void Next(Type page)
+        {
             int shown = Messages.Count;
-            ((Button)Form.Controls["nextButton"]).PerformClick();
-            Host.Until(() => Page is TPage || Messages.Count > shown, typeof(TPage).Name);
-            Assert.True(Page is TPage, string.Join("\n", Messages));
+            Click("nextButton");
+            Host.Until(() => page.IsInstanceOfType(Page) || Messages.Count > shown, page.Name);
+            Assert.True(page.IsInstanceOfType(Page), string.Join("\n", Messages));
+        }
+
+        /// <summary>
+        /// Clicks a button of the window, or else of the page shown.
+        /// </summary>
+        public void Click(string name)
+        {
+            ((Button)(Form.Controls[name] ?? Get<Button>(name))).PerformClick();
         }
 
         public void Dispose()
         {
-            _watcher.Dispose();
+            Watcher.Dispose();
             Form.Dispose();
         }
     }

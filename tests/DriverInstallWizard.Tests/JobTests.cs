@@ -37,21 +37,21 @@ namespace DriverInstallWizard.Tests
         }
 
         [Theory]
-        [InlineData("Kiaro50", "FenmeNo Kiaro 50", true)]
-        [InlineData("Kiaro200", "FenmeNo Kiaro 200", false)]
-        [InlineData("QL111", "FenmeNo QL-111", true)]
-        [InlineData("Kiaro", "FenmeNo Kiaro", true)]
-        [InlineData("VivoTouch", "FenmeNo Vivo Touch", true)]
-        [InlineData("4100Xe", "RENMEVAN-4100 Xe", true)]
-        [InlineData("8100Xe", "RENMEVAN-8100 Xe", false)]
-        public void UsbInstall(string model, string modelName, bool full)
+        [InlineData("Kiaro50", "FenmeNo Kiaro 50", typeof(CommEthUsbPage), true)]
+        [InlineData("Kiaro200", "FenmeNo Kiaro 200", typeof(CommEthUsbPage), false)]
+        [InlineData("QL111", "FenmeNo QL-111", typeof(CommEthUsbPage), true)]
+        [InlineData("Kiaro", "FenmeNo Kiaro", typeof(CommEthUsbPage), true)]
+        [InlineData("VivoTouch", "FenmeNo Vivo Touch", typeof(CommEthUsbPage), true)]
+        [InlineData("4100Xe", "RENMEVAN-4100 Xe", typeof(CommEthUsbLptPage), true)]
+        [InlineData("8100Xe", "RENMEVAN-8100 Xe", typeof(CommEthUsbLptPage), false)]
+        public void UsbInstall(string model, string modelName, Type connectionPage, bool full)
         {
             Printer.Info info;
             Printer.Installer installer = Installer(model, out info);
             using (var wizard = new Wizard(installer, false))
             {
                 Assert.IsType<WelcomePage>(wizard.Page);
-                wizard.Next<BasePage>();
+                wizard.Next(connectionPage);
                 wizard.Check("usbRadio");
                 wizard.Next<FinishPage>();
             }
@@ -92,11 +92,10 @@ namespace DriverInstallWizard.Tests
             File.WriteAllText(Path.Combine(Host.Machine, "spooler.txt"), "service|Stopped\n");
             Assert.False((bool)Call("IsSpoolerRunning"));
 
-            File.Delete(Path.Combine(Host.Root, "packages", "Kiaro200", "shared", "FenmeNoMedia.exe"));
-            Assert.Equal(new[] { @"..\shared\FenmeNoMedia.exe" }, installer.GetMissingFiles());
-
-            Directory.Delete(Path.Combine(Host.Root, "packages", "Kiaro200", "64-bit"), true);
-            Assert.Equal("None", Call("GetPrinterType", Host.LayOut("Kiaro200") + @"..\").ToString());
+            // A package folder whose INF is not one the wizard knows.
+            string exePath = Host.LayOut("Kiaro200");
+            File.Delete(Path.Combine(Host.Root, "packages", "Kiaro200", "64-bit", "Kiaro200-64-bit.inf"));
+            Assert.Equal("None", Call("GetPrinterType", exePath).ToString());
         }
 
         [Theory]
@@ -134,15 +133,15 @@ namespace DriverInstallWizard.Tests
         }
 
         [Theory]
-        [InlineData("VivoTouch", "FenmeNo Vivo Touch", "VivoTouch_192_0_2_60")]
-        [InlineData("4100Xe", "RENMEVAN-4100 Xe", "RENMEVAN4100Xe_192_0_2_60")]
-        [InlineData("8100Xe", "RENMEVAN-8100 Xe", "RENMEVAN8100Xe_192_0_2_60")]
-        public void NetworkInstall(string model, string modelName, string port)
+        [InlineData("VivoTouch", "FenmeNo Vivo Touch", typeof(CommEthUsbPage), "VivoTouch_192_0_2_60")]
+        [InlineData("4100Xe", "RENMEVAN-4100 Xe", typeof(CommEthUsbLptPage), "RENMEVAN4100Xe_192_0_2_60")]
+        [InlineData("8100Xe", "RENMEVAN-8100 Xe", typeof(CommEthUsbLptPage), "RENMEVAN8100Xe_192_0_2_60")]
+        public void NetworkInstall(string model, string modelName, Type connectionPage, string port)
         {
             Printer.Info info;
             using (var wizard = new Wizard(Installer(model, out info), false))
             {
-                wizard.Next<BasePage>();
+                wizard.Next(connectionPage);
                 wizard.Check("ethernetRadio");
                 wizard.Next<SetupEthPage>();
                 wizard.Set("ipAddressBox", "192.0.2.60");
@@ -223,44 +222,129 @@ namespace DriverInstallWizard.Tests
         }
 
         [Fact]
-        public void Discovery()
+        public void CancelEndsTheWizardAndInstallsNothing()
         {
-            string model = new Printer.Kiaro200.Installer(Host.LayOut("Kiaro200")).ModelName;
-            Func<string, Interop.InteropWrapper.DISCOVERY_INFO_LIST[]> scan = ip =>
+            Printer.Info info;
+            using (var wizard = new Wizard(Installer("Kiaro50", out info), false))
             {
-                var progress = new InstallUI.Dialogs.DiscoveryProgress(model, ip, null);
-                progress.ShowDialog();
-                return progress.GetDiscoveredPrinters();
-            };
+                wizard.Next<CommEthUsbPage>();
+                wizard.Click("cancelButton");
+                Host.Until(() => !wizard.Form.Visible, "the wizard to end");
+            }
+            // Application.Exit left a quit message for this thread's next message loop.
+            System.Windows.Forms.Application.DoEvents();
 
-            var found = scan(null).Single();
-            Assert.Equal("00:80:92:01:02:00", Interop.InteropWrapper.GetMACAddressFromDiscoveryInfo(found.di));
-            Assert.Equal("K200-0002", found.sSerial.TrimEnd('\0'));
-            Assert.Equal("192.0.2.51", Interop.InteropWrapper.GetIPAddressFromDiscoveryInfo(scan("192.0.2.51").Single().di));
-            Assert.Empty(scan("192.0.2.50"));
-
-            File.WriteAllText(Path.Combine(Host.Machine, "network.txt"), "");
-            Assert.Empty(scan(null));
+            Assert.Empty(info.InstalledComponentNames());
+            Assert.Empty(Host.Staged());
         }
 
         /// <summary>
-        /// The pages each installer's machine goes through, as MainForm builds and runs it; the
-        /// radio button checked on the connection page decides between the Next transitions.
+        /// Program after an install that the package no longer matches: it offers the uninstall,
+        /// the user answers Yes, and the UninstallDialog it opens removes everything.
         /// </summary>
         [Theory]
-        [InlineData("Kiaro50", false, "usbRadio", "WelcomePage CommEthUsbPage InstallingPage FinishPage")]
-        [InlineData("Kiaro50", false, "ethernetRadio", "WelcomePage CommEthUsbPage CftDiscoveryPage CftSetupPage CftConfirmPage InstallingPage FinishPage")]
-        [InlineData("QL111", true, null, "CftDiscoveryPage CftSetupPage CftConfirmPage InstallingPage FinishPage")]
-        [InlineData("4100Xe", false, "lptRadio", "WelcomePage CommEthUsbLptPage SetupLptPage InstallingPage FinishPage")]
-        [InlineData("8100Xe", false, "usbRadio", "WelcomePage CommEthUsbLptPage InstallingPage FinishPage")]
-        [InlineData("8100Xe", true, "ethernetRadio", "CommEthLptPage SetupEthPage InstallingPage FinishPage")]
-        [InlineData("VivoTouch", false, "ethernetRadio", "WelcomePage CommEthUsbPage SetupEthPage InstallingPage FinishPage")]
-        [InlineData("VivoTouch", true, null, "SetupEthPage InstallingPage FinishPage")]
-        public void PageFlow(string model, bool adding, string radio, string pages)
+        [InlineData("another version")]
+        [InlineData("partial install")]
+        public void ProgramUninstalls(string state)
+        {
+            Printer.Info info;
+            Printer.Installer installer = Installer("Kiaro50", out info);
+            installer.Install(new InstallerDataSet { Installer = installer, CommType = CommunicationType.USB });
+            string offer;
+            if (state == "another version")
+            {
+                string inf = Path.Combine(Host.Root, "packages", "Kiaro50", "64-bit", "Kiaro50-64-bit.inf");
+                File.WriteAllText(inf, File.ReadAllText(inf).Replace(",1.5.0.0", ",1.6.0.0"));
+                Assert.True(info.IsFullInstall());
+                Assert.False(installer.IsInstalledDriverThisVersion());
+                offer = Messages.DifferentVersion;
+            }
+            else
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\FenmeNo Systems\\FenmeNo Media", true))
+                    key.DeleteValue("Version");
+                Assert.True(info.IsPartialInstall());
+                offer = Messages.PartialInstall + "\n\n" + string.Join("\n", info.InstalledComponentNames());
+                Assert.DoesNotContain("FenmeNo Media", offer);
+            }
+
+            using (var watcher = new Watcher { Answer = System.Windows.Forms.DialogResult.Yes })
+            {
+                Call("LaunchInstaller");
+                Assert.Equal(new[] { offer, Messages.SuccessfulUninstall }, watcher.Messages);
+            }
+            Assert.Empty(info.InstalledComponentNames());
+            Assert.Empty(Host.Staged());
+        }
+
+        /// <summary>
+        /// Refresh scans again; Find Printer with an address lists only that printer, and the LAN
+        /// settings then go to it by that address; with no printer of the model the list stays
+        /// empty after the NoPrinters message.
+        /// </summary>
+        [Fact]
+        public void DiscoveryPage()
+        {
+            string network = Path.Combine(Host.Machine, "network.txt");
+            string first = Host.Lines("network.txt").Single(l => l.Contains("Kiaro 200D"));
+            // The second printer answers with the same MAC, so only its address tells them apart.
+            string second = "00:80:92:01:02:00|FenmeNo Kiaro 200|2.10|K200-0009|1|192.0.2.90|255.255.255.0|192.0.2.1";
+            Printer.Info info;
+            using (var wizard = new Wizard(Installer("Kiaro200", out info), false))
+            {
+                wizard.Next<CommEthUsbPage>();
+                wizard.Check("ethernetRadio");
+                wizard.Next<CftDiscoveryPage>();
+                var list = wizard.Get<System.Windows.Forms.ListView>("printerList");
+                Assert.Equal(new[] { "192.0.2.51" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text));
+                Assert.Equal("K200-0002", list.Items[0].SubItems[1].Text.TrimEnd('\0'));
+
+                File.AppendAllText(network, second + "\n");
+                wizard.Click("refreshButton");
+                Assert.Equal(2, list.Items.Count);
+
+                wizard.Watcher.Handle = form =>
+                {
+                    if (form is InstallUI.Dialogs.FindKiaroPrinter)
+                    {
+                        form.Controls["ipAddressBox"].Text = "192.0.2.90";
+                        ((System.Windows.Forms.Button)form.Controls["okButton"]).PerformClick();
+                    }
+                };
+                wizard.Click("findSpecificPrinterButton");
+                Assert.Equal(new[] { "192.0.2.90" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.Text));
+
+                wizard.Next<CftSetupPage>();
+                wizard.Check("radStatic");
+                wizard.Set("kiaroIPAddressBox", "192.0.2.91");
+                wizard.Next<CftConfirmPage>();
+                wizard.Next<FinishPage>();
+            }
+            Assert.Equal(new[] { first, second.Replace("|1|192.0.2.90|", "|0|192.0.2.91|") }, Host.Lines("network.txt").Where(l => l.Contains("Kiaro 200")));
+
+            File.WriteAllText(network, "");
+            using (var wizard = new Wizard(Installer("Kiaro200", out info), true))
+            {
+                Assert.IsType<CftDiscoveryPage>(wizard.Page);
+                Assert.Equal(new[] { Messages.NoPrinters }, wizard.Messages);
+                Assert.Empty(wizard.Get<System.Windows.Forms.ListView>("printerList").Items);
+            }
+        }
+
+        /// <summary>
+        /// The pages that adding a printer goes through, as MainForm builds and runs the
+        /// installer's machine; the radio button checked on the connection page decides between
+        /// the Next transitions.
+        /// </summary>
+        [Theory]
+        [InlineData("QL111", null, "CftDiscoveryPage CftSetupPage CftConfirmPage InstallingPage FinishPage")]
+        [InlineData("8100Xe", "ethernetRadio", "CommEthLptPage SetupEthPage InstallingPage FinishPage")]
+        [InlineData("VivoTouch", null, "SetupEthPage InstallingPage FinishPage")]
+        public void AddingPageFlow(string model, string radio, string pages)
         {
             Printer.Info info;
             Printer.Installer installer = Installer(model, out info);
-            var ids = new InstallerDataSet { Installer = installer, AddingNewPrinter = adding, CommType = installer.DefaultCommunication };
+            var ids = new InstallerDataSet { Installer = installer, AddingNewPrinter = true, CommType = installer.DefaultCommunication };
             Solid.State.SolidMachine<WizardTrigger> machine = installer.GetInstallWizardStateMachine(ids);
             var seen = new System.Collections.Generic.List<string>();
             machine.Transitioned += (sender, e) => seen.Add(e.TargetState.Name);

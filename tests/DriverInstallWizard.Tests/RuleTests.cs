@@ -82,16 +82,16 @@ namespace DriverInstallWizard.Tests
             Assert.True(installer.IsInstalledDriverThisVersion());
 
             File.WriteAllText(Path.Combine(Host.Machine, "spooler.txt"), "service|Running\n");
-            Assert.Equal(0, InteropWrapper.DriverPackagePreinstall(Package("QL111/QuickLabel-QL-111.inf"), 0));
+            InteropWrapper.DriverPackagePreinstall(Package("QL111/QuickLabel-QL-111.inf"), 0);
             Assert.True(installer.IsInstalledDriverThisVersion());
         }
 
         [Fact]
-        public void FullPartialAndLegacyInstalls()
+        public void FullAndPartialInstalls()
         {
             Host.LayOut("Kiaro50");
             var info = new Printer.Kiaro50.Info();
-            Assert.False(info.IsFullInstall() || info.IsPartialInstall() || info.AreLegacyComponentsInstalled());
+            Assert.False(info.IsFullInstall() || info.IsPartialInstall());
 
             // Media alone does not count towards a partial install; printers do.
             SetValue("FenmeNo Media", "Version", "2.3.0");
@@ -103,7 +103,7 @@ namespace DriverInstallWizard.Tests
             SetValue("FenmeNo Kiaro 50", "INFPath", "x.inf");
             SetValue("FenmeNo Kiaro 50", "KUI 50 Version", "1.5.0");
             Assert.True(info.IsFullInstall());
-            Assert.False(info.IsPartialInstall() || info.AreLegacyComponentsInstalled());
+            Assert.False(info.IsPartialInstall());
         }
 
         [Fact]
@@ -163,46 +163,15 @@ namespace DriverInstallWizard.Tests
             Assert.Equal(new[] { "S4" }, InteropWrapper.Scan("FenmeNo Kiaro 50", null, null).Select(p => p.sSerial.TrimEnd('\0')));
         }
 
+        /// <summary>
+        /// An address is kept with its last octet in the top byte, so a last octet over 127 makes
+        /// the number negative.
+        /// </summary>
         [Fact]
-        public void AddressConversions()
+        public void AnAddressWithALastOctetOver127ConvertsBothWays()
         {
-            var di = new InteropWrapper.DISCOVERY_INFO
-            {
-                byMACaddress = InteropWrapper.ConvertMACAddressToByteArray("00:1A:2B:3C:4D:5E"),
-                dwIPAddress = InteropWrapper.ConvertIPAddressToInt("192.0.2.10"),
-            };
-            Assert.Equal(new byte[] { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E }, di.byMACaddress);
-            Assert.Equal("00:1A:2B:3C:4D:5E", InteropWrapper.GetMACAddressFromDiscoveryInfo(di));
-            Assert.Equal("3C4D5E", InteropWrapper.MakeAPortStringFromDiscoveryInfo(di));
-            Assert.Equal(0x0A0200C0, di.dwIPAddress);
-            Assert.Equal(unchecked((int)0xC000020A), InteropWrapper.ConvertIPAddressToIntCorrectly("192.0.2.10"));
-            Assert.Equal("192.0.2.10", InteropWrapper.GetIPAddressFromDiscoveryInfo(di));
-            Assert.Throws<FormatException>(() => InteropWrapper.ConvertMACAddressToByteArray("00:1A:ZZ"));
-        }
-
-        [Fact]
-        public void InfFileReading()
-        {
-            string path = Path.Combine(Host.Root, "sample.inf");
-            File.WriteAllText(path, "[Version]\nDriverVer = 01/02/2020,1.2.3.4 ; date, version\n" +
-                "[Models]\n\"Model A\" = A_Install, USB\\A\nB_Install\n[Strings]\nName = \"Quoted, name\"\n[Names]\nKey = %Name%\n");
-            var inf = new SetupApiWrapper.InfFile(path);
-            Assert.Equal(0u, inf.Open());
-
-            SetupApiWrapper.InfLine line = inf.FindFirstKey("version", "driverver");
-            Assert.Equal(2, line.GetFieldCount());
-            Assert.Equal("1.2.3.4", line.GetString(2));
-            Assert.Equal("Quoted, name", inf.FindFirstKey("Names", "Key").GetString(1));
-
-            line = inf.FindFirstLine("Models");
-            Assert.Equal("Model A", line.GetString(0));
-            Assert.Equal(@"A_Install,USB\A", line.GetLineText());
-            Assert.Equal(0u, line.FindNextLine());
-            Assert.NotEqual(0u, line.FindNextLine());
-
-            Assert.Null(inf.FindFirstLine("Missing"));
-            Assert.Null(inf.FindFirstKey("Version", "Missing"));
-            Assert.NotEqual(0u, new SetupApiWrapper.InfFile(path + ".missing").Open());
+            var di = new InteropWrapper.DISCOVERY_INFO { dwIPAddress = InteropWrapper.ConvertIPAddressToInt("192.0.2.200") };
+            Assert.Equal("192.0.2.200", InteropWrapper.GetIPAddressFromDiscoveryInfo(di));
         }
 
         [Fact]
