@@ -280,7 +280,7 @@ namespace DriverInstallWizard.Tests
         /// <summary>
         /// Refresh scans again; Find Printer with an address lists only that printer, and the LAN
         /// settings then go to it by that address; with no printer of the model the list stays
-        /// empty after the NoPrinters message.
+        /// empty after the NoPrinters message, and Next does not leave the page.
         /// </summary>
         [Fact]
         public void DiscoveryPage()
@@ -328,6 +328,10 @@ namespace DriverInstallWizard.Tests
                 Assert.IsType<CftDiscoveryPage>(wizard.Page);
                 Assert.Equal(new[] { Messages.NoPrinters }, wizard.Messages);
                 Assert.Empty(wizard.Get<System.Windows.Forms.ListView>("printerList").Items);
+
+                // With no printer to choose, Next keeps the page.
+                wizard.Click("nextButton");
+                Assert.IsType<CftDiscoveryPage>(wizard.Page);
             }
         }
 
@@ -353,6 +357,8 @@ namespace DriverInstallWizard.Tests
             while (!(machine.CurrentState is FinishPage))
             {
                 var page = (System.Windows.Forms.Control)machine.CurrentState;
+                // As in MainForm, the page has a window, so its list reports the row it selected.
+                page.CreateControl();
                 var choice = radio == null ? null : page.Controls.Find(radio, true).FirstOrDefault() as System.Windows.Forms.RadioButton;
                 if (choice != null)
                     choice.Checked = true;

@@ -199,7 +199,7 @@ namespace DriverInstallWizard.Tests
         }
 
         [Fact]
-        public void WizardShowsThePrinterErrorAndEndsWhenThePortIsGone()
+        public void WizardShowsThePrinterErrorAndEndsWhenThePortIsGoneOrThereIsNone()
         {
             Printer.Info info;
             Printer.Installer installer = JobTests.Installer("8100Xe", out info);
@@ -216,6 +216,20 @@ namespace DriverInstallWizard.Tests
                 Assert.Equal(new[] { "Printer creation failed.  Please verify that the printer information is correct and try again." }, wizard.Messages);
             }
             Assert.DoesNotContain(Host.Lines("spooler.txt"), l => l.StartsWith("printer|"));
+
+            // With no parallel port at all, the page shows an empty list and Next ends the same way.
+            File.WriteAllLines(Path.Combine(Host.Machine, "spooler.txt"), Host.Lines("spooler.txt").Where(l => !l.StartsWith("port|LPT")));
+            using (var wizard = new Wizard(installer, false))
+            {
+                wizard.Next<CommEthUsbLptPage>();
+                wizard.Check("lptRadio");
+                wizard.Next<SetupLptPage>();
+                Assert.Empty(wizard.Get<System.Windows.Forms.ListBox>("portList").Items);
+                wizard.Set("printerNameBox", "Back Office");
+                wizard.Click("nextButton");
+                Host.Until(() => wizard.Form.IsDisposed || !wizard.Form.Visible, "the wizard to end");
+                Assert.Equal(new[] { "Printer creation failed.  Please verify that the printer information is correct and try again." }, wizard.Messages);
+            }
         }
     }
 }

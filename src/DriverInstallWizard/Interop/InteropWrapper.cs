@@ -307,7 +307,9 @@ namespace DriverInstallWizard.Interop
                 Marshal.FreeHGlobal(pBuf);
                 return list;
             }
-            throw new Win32Exception(Marshal.GetLastWin32Error());
+            err = Marshal.GetLastWin32Error();
+            Marshal.FreeHGlobal(pBuf);
+            throw new Win32Exception(err);
         }
 
         /// <summary>
@@ -418,7 +420,9 @@ namespace DriverInstallWizard.Interop
                 return list;
             }
 
-            throw new Win32Exception(Marshal.GetLastWin32Error());
+            err = Marshal.GetLastWin32Error();
+            Marshal.FreeHGlobal(pBuf);
+            throw new Win32Exception(err);
         }
 
         /// <summary>
@@ -462,9 +466,10 @@ namespace DriverInstallWizard.Interop
 
             try
             {
-                // No output buffer is requested (size 0). The finally block frees the input block
-                // and closes the monitor handle on every path.
-                if (!XcvDataW(portHandle, "AddPort", pDataBuf, cbSize, out outData, 0, out cbOutPutNeed, out status))
+                // No output buffer is requested (size 0). The monitor's own result comes back in
+                // status. The finally block frees the input block and closes the monitor handle on
+                // every path.
+                if (!XcvDataW(portHandle, "AddPort", pDataBuf, cbSize, out outData, 0, out cbOutPutNeed, out status) || status != 0)
                     return false;
             }
             finally
@@ -520,7 +525,8 @@ namespace DriverInstallWizard.Interop
                 ClosePrinter(portHandle);
             }
 
-            return true;
+            // The monitor reports its own result in status, where 1796 also counts as deleted.
+            return status == 0 || status == 1796;
         }
 
         [DllImport("cftnwif_ql.dll")]
@@ -789,6 +795,7 @@ namespace DriverInstallWizard.Interop
 
                 result = CFTDiscoveryLAN(macBuffer, ipBuffer, param,
                 Marshal.SizeOf(discInfoEx), ref ret_len);
+                Marshal.FreeHGlobal(param);
 
                 if (macBuffer != IntPtr.Zero)
                 {
@@ -805,12 +812,13 @@ namespace DriverInstallWizard.Interop
             // ret_len is the number of records written. Each record is read in turn at the managed
             // struct stride.
             DISCOVERY_INFO[] arrayDI = new DISCOVERY_INFO[ret_len];
+            IntPtr record = databuf;
             for (int i = 0; i < ret_len; i++)
             {
-                arrayDI[i] = (DISCOVERY_INFO)Marshal.PtrToStructure(databuf, typeof(DISCOVERY_INFO));
-                databuf = new IntPtr(databuf.ToInt64() + Marshal.SizeOf(typeof(DISCOVERY_INFO)));
+                arrayDI[i] = (DISCOVERY_INFO)Marshal.PtrToStructure(record, typeof(DISCOVERY_INFO));
+                record = new IntPtr(record.ToInt64() + Marshal.SizeOf(typeof(DISCOVERY_INFO)));
             }
-            if (databuf == IntPtr.Zero)
+            if (databuf != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(databuf);
             }
@@ -875,6 +883,7 @@ namespace DriverInstallWizard.Interop
 
                 result = CFTDiscoveryLAN(macBuffer, ipBuffer, param,
                 Marshal.SizeOf(discInfoEx), ref ret_len);
+                Marshal.FreeHGlobal(param);
 
                 if (macBuffer != IntPtr.Zero)
                 {
@@ -889,12 +898,13 @@ namespace DriverInstallWizard.Interop
             } while (result && ret_len > cbarray);
 
             DISCOVERY_INFO_2[] arrayDI2 = new DISCOVERY_INFO_2[ret_len];
+            IntPtr record = databuf;
             for (int i = 0; i < ret_len; i++)
             {
-                arrayDI2[i] = (DISCOVERY_INFO_2)Marshal.PtrToStructure(databuf, typeof(DISCOVERY_INFO_2));
-                databuf = new IntPtr(databuf.ToInt64() + Marshal.SizeOf(typeof(DISCOVERY_INFO_2)));
+                arrayDI2[i] = (DISCOVERY_INFO_2)Marshal.PtrToStructure(record, typeof(DISCOVERY_INFO_2));
+                record = new IntPtr(record.ToInt64() + Marshal.SizeOf(typeof(DISCOVERY_INFO_2)));
             }
-            if (databuf == IntPtr.Zero)
+            if (databuf != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(databuf);
             }

@@ -44,9 +44,11 @@ namespace DriverInstallWizard.InstallUI.Pages
 
         protected override void DoExiting(InstallerDataSet context)
         {
-            // With no row selected, the index and lanParams keep whatever values they already had.
+            // With no row selected, the index is -1, which the installers' Next guard refuses, so
+            // the page stays.
             if (printerList.SelectedItems.Count == 0)
             {
+                context.CftNetworkDiscovery.iDiscoveryListSelectedIndex = -1;
                 return;
             }
 
@@ -86,6 +88,7 @@ namespace DriverInstallWizard.InstallUI.Pages
             progressDialog.ShowDialog();
             this._ids.CftNetworkDiscovery.arrDiscoveredKiaroPrinters = progressDialog.GetDiscoveredPrinters();
             progressDialog.Close();
+            progressDialog.Dispose();
 
             // N.B. We should check first if we have any printers:
 
@@ -157,6 +160,7 @@ namespace DriverInstallWizard.InstallUI.Pages
                 // nothing was found.
                 this._ids.UseIpCom = (fp.sIPAddress != null);
                 progressDialog.Close();
+                progressDialog.Dispose();
             }           
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using DriverInstallWizard.Interop;
 
@@ -22,12 +23,14 @@ namespace DriverInstallWizard.InstallUI.Pages
 
         protected override void DoInit(InstallerDataSet context)
         {
-            // The list shows each port by its pPortName, and the first port starts out selected.
+            // The list shows each port by its pPortName, and the first port, if any, starts out
+            // selected.
             foreach (InteropWrapper.PORT_INFO_2 portInfo in InteropWrapper.GetLptPorts())
             {
                 portList.Items.Add(portInfo.pPortName);
             }
-            portList.SetSelected(0, true);
+            if (portList.Items.Count > 0)
+                portList.SetSelected(0, true);
         }
 
         protected override void DoEntering(InstallerDataSet context)
@@ -39,8 +42,8 @@ namespace DriverInstallWizard.InstallUI.Pages
         protected override void DoExiting(InstallerDataSet context)
         {
             // The stored port name is the text of the selected item, which is the pPortName added
-            // in DoInit.
-            context.LptPortName = portList.SelectedItem.ToString();
+            // in DoInit, or empty with no port, for which no printer can be created.
+            context.LptPortName = Convert.ToString(portList.SelectedItem);
             context.PrinterFriendlyName = printerNameBox.Text;
             context.SetAsDefault = defaultPrinterCheckBox.Checked;
         }

@@ -22,8 +22,8 @@ namespace DriverInstallWizard.InstallUI.Pages
         }
 
         /// <summary>
-        /// The media and utilities labels keep their designer text as a prefix and get the version
-        /// appended. The driver label is rebuilt from DisplayName each time.
+        /// The media and utilities labels are rebuilt from their designer text and the version, and
+        /// the driver label from DisplayName, each time.
         /// </summary>
         protected override void DoEntering(InstallerDataSet context)
         {
@@ -38,7 +38,7 @@ namespace DriverInstallWizard.InstallUI.Pages
                     utilitiesVersion.Visible = false;
                 }
                 else {
-                    utilitiesVersion.Text += context.Installer.UtilitesDisplayVersion;
+                    utilitiesVersion.Text = "FenmeNo Kiaro Utilities v" + context.Installer.UtilitesDisplayVersion;
                 }
                 if (context.Installer.DisplayName == "FenmeNo QL-111")
                 {
@@ -46,7 +46,7 @@ namespace DriverInstallWizard.InstallUI.Pages
                 }
                 else
                 {
-                    mediaVersion.Text += context.Installer.MediaDisplayVersion;
+                    mediaVersion.Text = "FenmeNo Media v" + context.Installer.MediaDisplayVersion;
                 }
 
             }

@@ -130,7 +130,7 @@ namespace DriverInstallWizard.Printer.Kiaro
 			{
 				machine
 				.State<InstallUI.Pages.CftDiscoveryPage>()
-					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftSetupPage>()
+					.On(InstallUI.WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Cancel).GoesTo<InstallUI.States.ShutdownApplicationState>()
 				.State<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftConfirmPage>()
@@ -154,7 +154,7 @@ namespace DriverInstallWizard.Printer.Kiaro
 					.On(InstallUI.WizardTrigger.Next, () => context.CommType == CommunicationType.USB).GoesTo<InstallUI.Pages.InstallingPage>()
 					.On(InstallUI.WizardTrigger.Cancel).GoesTo<InstallUI.States.ShutdownApplicationState>()
 				.State<InstallUI.Pages.CftDiscoveryPage>()
-					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftSetupPage>()
+					.On(InstallUI.WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Cancel).GoesTo<InstallUI.States.ShutdownApplicationState>()
 				.State<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftConfirmPage>()

@@ -214,7 +214,7 @@ namespace DriverInstallWizard.Printer.Kiaro200
 
                 machine
                     .State<CftDiscoveryPage>()
-                    .On(WizardTrigger.Next).GoesTo<CftSetupPage>()
+                    .On(WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<CftSetupPage>()
                     .On(WizardTrigger.Cancel).GoesTo<ShutdownApplicationState>();
 
                 machine
@@ -256,7 +256,7 @@ namespace DriverInstallWizard.Printer.Kiaro200
 
                 machine
                     .State<CftDiscoveryPage>()
-                    .On(WizardTrigger.Next).GoesTo<CftSetupPage>()
+                    .On(WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<CftSetupPage>()
                     .On(WizardTrigger.Cancel).GoesTo<ShutdownApplicationState>();
 
                 machine

@@ -172,7 +172,7 @@ namespace DriverInstallWizard.Printer.Kiaro50
             if (context.AddingNewPrinter)
             {
                 sm.State<CftDiscoveryPage>()
-                    .On(WizardTrigger.Next).GoesTo<CftSetupPage>()
+                    .On(WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<CftSetupPage>()
                     .On(WizardTrigger.Cancel).GoesTo<ShutdownApplicationState>();
                 sm.State<CftSetupPage>()
                     .On(WizardTrigger.Next).GoesTo<CftConfirmPage>()
@@ -195,7 +195,7 @@ namespace DriverInstallWizard.Printer.Kiaro50
                     .On(WizardTrigger.Next, () => context.CommType == CommunicationType.USB).GoesTo<InstallingPage>()
                     .On(WizardTrigger.Cancel).GoesTo<ShutdownApplicationState>();
                 sm.State<CftDiscoveryPage>()
-                    .On(WizardTrigger.Next).GoesTo<CftSetupPage>()
+                    .On(WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<CftSetupPage>()
                     .On(WizardTrigger.Cancel).GoesTo<ShutdownApplicationState>();
                 sm.State<CftSetupPage>()
                     .On(WizardTrigger.Next).GoesTo<CftConfirmPage>()

@@ -155,7 +155,7 @@ namespace DriverInstallWizard.Printer.QL111
 			{
 				machine
 				.State<InstallUI.Pages.CftDiscoveryPage>()
-					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftSetupPage>()
+					.On(InstallUI.WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Cancel).GoesTo<InstallUI.States.ShutdownApplicationState>()
 				.State<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftConfirmPage>()
@@ -179,7 +179,7 @@ namespace DriverInstallWizard.Printer.QL111
 					.On(InstallUI.WizardTrigger.Next, () => context.CommType == CommunicationType.USB).GoesTo<InstallUI.Pages.InstallingPage>()
 					.On(InstallUI.WizardTrigger.Cancel).GoesTo<InstallUI.States.ShutdownApplicationState>()
 				.State<InstallUI.Pages.CftDiscoveryPage>()
-					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftSetupPage>()
+					.On(InstallUI.WizardTrigger.Next, () => context.CftNetworkDiscovery.iDiscoveryListSelectedIndex >= 0).GoesTo<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Cancel).GoesTo<InstallUI.States.ShutdownApplicationState>()
 				.State<InstallUI.Pages.CftSetupPage>()
 					.On(InstallUI.WizardTrigger.Next).GoesTo<InstallUI.Pages.CftConfirmPage>()
