@@ -61,7 +61,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -76,9 +76,16 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        /// <summary>
+        /// The results are plain objects; there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         // SELECT * | prop, ... FROM class [WHERE prop LIKE 'pattern' [OR prop LIKE 'pattern']...];
         // inside the quotes \\ and \' stand for \ and '.

@@ -25,7 +25,7 @@ namespace System.ServiceProcess
         }
     }
 
-    public class ServiceController
+    public class ServiceController : ComponentModel.Component
     {
         public string ServiceName { get; set; }
 

@@ -96,14 +96,20 @@ namespace DriverInstallWizard.Tests
             // Media alone does not count towards a partial install; printers do.
             SetValue("FenmeNo Media", "Version", "2.3.0");
             Assert.False(info.IsPartialInstall());
+            // WMI names the driver "name,version,environment"; with no INF path recorded it is
+            // still found.
             Spool("driver|FenmeNo Kiaro 50D|Windows x64|1.5.0.0", "printer|Desk|FenmeNo Kiaro 50D|LPT1:");
             Assert.True(info.IsPartialInstall());
-            Assert.Equal(new[] { "FenmeNo Kiaro! 50 Printers", "FenmeNo Media" }, info.InstalledComponentNames());
+            Assert.Equal(new[] { "FenmeNo Kiaro! 50 Driver", "FenmeNo Kiaro! 50 Printers", "FenmeNo Media" }, info.InstalledComponentNames());
 
             SetValue("FenmeNo Kiaro 50", "INFPath", "x.inf");
             SetValue("FenmeNo Kiaro 50", "KUI 50 Version", "1.5.0");
             Assert.True(info.IsFullInstall());
             Assert.False(info.IsPartialInstall());
+
+            Host.LayOut("Kiaro200");
+            Spool("driver|FenmeNo Kiaro 200|Windows x64|2.1.0.0");
+            Assert.Contains("FenmeNo Kiaro! 200 Driver", new Printer.Kiaro200.Info().InstalledComponentNames());
         }
 
         [Fact]

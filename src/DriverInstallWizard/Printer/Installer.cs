@@ -75,6 +75,7 @@ namespace DriverInstallWizard.Printer
             {
                 var reader = new StreamReader(exePath + "VersionInfo.json");
                 string json = reader.ReadToEnd();
+                reader.Close();
                 var serializer = new JavaScriptSerializer();
                 VersionInfo info = serializer.Deserialize<VersionInfo>(json);
                 return info.driver;
@@ -87,6 +88,7 @@ namespace DriverInstallWizard.Printer
             {
                 var reader = new StreamReader(exePath + "VersionInfo.json");
                 string json = reader.ReadToEnd();
+                reader.Close();
                 var serializer = new JavaScriptSerializer();
                 VersionInfo info = serializer.Deserialize<VersionInfo>(json);
                 return info.media;
@@ -99,6 +101,7 @@ namespace DriverInstallWizard.Printer
             {
                 var reader = new StreamReader(exePath + "VersionInfo.json");
                 string json = reader.ReadToEnd();
+                reader.Close();
                 var serializer = new JavaScriptSerializer();
                 VersionInfo info = serializer.Deserialize<VersionInfo>(json);
                 return info.utilities;
@@ -170,7 +173,8 @@ namespace DriverInstallWizard.Printer
             if (!InstallPlugNPlay())
                 throw new Exception(Messages.DriverInstallError);
 
-            RecordInfLocation();
+            if (!RecordInfLocation())
+                throw new Exception(Messages.DriverInstallError);
             RecordDriverVersion();
             PostInstall();
         }

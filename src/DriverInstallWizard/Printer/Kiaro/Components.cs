@@ -34,8 +34,8 @@ namespace DriverInstallWizard.Printer.Kiaro.Components
                 return true;
 
             // Both the base model name and the name with the " D" suffix are matched; this model
-            // has a space before the D.
-            String query = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0}' OR Name LIKE '{1}'",
+            // has a space before the D. WMI names a driver "name,version,environment".
+            String query = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0},%' OR Name LIKE '{1},%'",
                 Kiaro.Info._modelName, Kiaro.Info._modelName + " D");
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
             ManagementObjectCollection queryCollection = searcher.Get();
@@ -128,9 +128,8 @@ namespace DriverInstallWizard.Printer.Kiaro.Components
 
         public Boolean IsInstalled()
         {
-            // CreateSubKey creates the key when it is missing, so even a detection check writes to
-            // HKLM.
-            RegistryKey regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\FenmeNo Systems\\FenmeNo Media");
+            // A missing key means no media.
+            RegistryKey regKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\FenmeNo Systems\\FenmeNo Media");
             if (regKey == null)
                 return false;
 

@@ -98,7 +98,8 @@ namespace DriverInstallWizard.Printer.Kiaro
 				throw new Exception(DriverInstallWizard.Messages.DriverInstallError);
 
 			// The recorded INF location and version are what detection and uninstall read back.
-			RecordInfLocation();
+			if (!RecordInfLocation())
+				throw new Exception(DriverInstallWizard.Messages.DriverInstallError);
 			RecordDriverVersion();
 
 			if (!ids.AddingNewPrinter)

@@ -55,7 +55,8 @@ namespace DriverInstallWizard.Printer.Kiaro200
 				}
 
 				// Detection 2: via WMI
-				string query = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0}' OR Name LIKE '%{1}'"
+				// WMI names a driver "name,version,environment".
+				string query = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0},%' OR Name LIKE '%{1},%'"
 										  , Info._modelName
 										  , Info._modelName + "D"
 										  );
@@ -190,9 +191,8 @@ namespace DriverInstallWizard.Printer.Kiaro200
 			public bool IsInstalled()
 			{
 				string keyName = @"SOFTWARE\FenmeNo Systems\FenmeNo Media";
-				// CreateSubKey creates the key when it is missing, so this check writes to HKLM
-				// and needs write access.
-				RegistryKey rKey = Registry.LocalMachine.CreateSubKey(keyName);
+				// A missing key means no media.
+				RegistryKey rKey = Registry.LocalMachine.OpenSubKey(keyName);
 				if (rKey == null)
 				{
 					return false;

@@ -124,7 +124,8 @@ namespace DriverInstallWizard.Printer.Kiaro200
 
             // The recorded INF location and version are what uninstall and detection read back
             // later.
-            RecordInfLocation();
+            if (!RecordInfLocation())
+                throw new Exception(Messages.DriverInstallError);
             RecordDriverVersion();
 
             if (!ids.AddingNewPrinter)
@@ -184,8 +185,7 @@ namespace DriverInstallWizard.Printer.Kiaro200
 
         /// <summary>
         /// Stops the spooler so the destination file is not held open, waits an extra second after
-        /// the stopped state, then replaces the file and restarts. If the copy throws, the spooler
-        /// is left stopped.
+        /// the stopped state, then replaces the file and restarts it, even when the copy throws.
         /// </summary>
         protected static void StoppedSpoolerCopy(String src, String dest)
         {
@@ -195,10 +195,17 @@ namespace DriverInstallWizard.Printer.Kiaro200
             sc.Stop();
             sc.WaitForStatus(ServiceControllerStatus.Stopped);
             Thread.Sleep(1000);
-            Utility.DeleteFile(dest);
-            File.Copy(src, dest, true);
-            sc.Start();
-            sc.WaitForStatus(ServiceControllerStatus.Running);
+            try
+            {
+                Utility.DeleteFile(dest);
+                File.Copy(src, dest, true);
+            }
+            finally
+            {
+                sc.Start();
+                sc.WaitForStatus(ServiceControllerStatus.Running);
+                sc.Dispose();
+            }
         }
 
         /// <summary>

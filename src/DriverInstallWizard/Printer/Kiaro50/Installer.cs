@@ -92,7 +92,10 @@ namespace DriverInstallWizard.Printer.Kiaro50
             {
                 throw new Exception(Messages.DriverInstallError);
             }
-            this.RecordInfLocation();
+            if (!this.RecordInfLocation())
+            {
+                throw new Exception(Messages.DriverInstallError);
+            }
             this.RecordDriverVersion();
             if (!ids.AddingNewPrinter)
                 PostInstall();
@@ -157,10 +160,17 @@ namespace DriverInstallWizard.Printer.Kiaro50
             // A stopped status may come before the file handles are released, so the method waits
             // one more second.
             Thread.Sleep(1000);//just to make sure it's all 
-            Utility.DeleteFile(dest);
-            File.Copy(src, dest, true);
-            sc.Start();
-            sc.WaitForStatus(ServiceControllerStatus.Running);
+            try
+            {
+                Utility.DeleteFile(dest);
+                File.Copy(src, dest, true);
+            }
+            finally
+            {
+                sc.Start();
+                sc.WaitForStatus(ServiceControllerStatus.Running);
+                sc.Dispose();
+            }
         }
 
         public override SolidMachine<WizardTrigger> GetInstallWizardStateMachine(InstallerDataSet context)

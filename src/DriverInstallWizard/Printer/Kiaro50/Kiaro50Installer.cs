@@ -199,13 +199,13 @@ namespace DriverInstallWizard.Printer.Kiaro50.Components
             if (infPath != "")
                 return true;
 
-            // Both the base model name and the name with the "D" suffix are matched.
-            String query = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0}' OR Name LIKE '{1}'",
+            // Both the base model name and the name with the "D" suffix are matched; WMI names a
+            // driver "name,version,environment".
+            String query = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0},%' OR Name LIKE '{1},%'",
                 Kiaro50.Info._modelName, Kiaro50.Info._modelName + "D");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection queryCollection = searcher.Get();
-
-            return (queryCollection.Count > 0);
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection queryCollection = searcher.Get())
+                return (queryCollection.Count > 0);
         }
 
         /// <summary>
@@ -293,9 +293,8 @@ namespace DriverInstallWizard.Printer.Kiaro50.Components
 
         public Boolean IsInstalled()
         {
-            // CreateSubKey creates the key when it is missing, so even a detection check writes to
-            // HKLM.
-            RegistryKey regKey = Registry.LocalMachine.CreateSubKey("SOFTWARE\\FenmeNo Systems\\FenmeNo Media");
+            // A missing key means no media.
+            RegistryKey regKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\FenmeNo Systems\\FenmeNo Media");
             if (regKey == null)
                 return false;
 
@@ -493,10 +492,9 @@ namespace DriverInstallWizard.Printer.Kiaro50.Components
             // The leading % matches driver names that end with either model name.
             String query = string.Format("Select Name from Win32_Printer Where DriverName Like '%{0}' or DriverName Like '%{1}'",
                 Kiaro50.Info._modelName, Kiaro50.Info._modelName + "D");
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection queryCollection = searcher.Get();
-
-            return (queryCollection.Count > 0);
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection queryCollection = searcher.Get())
+                return (queryCollection.Count > 0);
         }
 
         public Boolean Uninstall()
@@ -517,6 +515,8 @@ namespace DriverInstallWizard.Printer.Kiaro50.Components
                 args = args + "/n \"" + printerName + "\" ";
                 Utility.RunCommand(fileName, args);
             }
+            queryCollection.Dispose();
+            searcher.Dispose();
 
             return IsInstalled();
         }

@@ -138,10 +138,17 @@ namespace DriverInstallWizard.Printer.QL111
 			// A fixed one-second pause after the Stopped status gives the process time to release
 			// its file handles before the delete.
 			System.Threading.Thread.Sleep(1000 /* msec */);
-			Utility.DeleteFile(dest);
-			System.IO.File.Copy(src, dest, true);
-			serSpooler.Start();
-			serSpooler.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+			try
+			{
+				Utility.DeleteFile(dest);
+				System.IO.File.Copy(src, dest, true);
+			}
+			finally
+			{
+				serSpooler.Start();
+				serSpooler.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running);
+				serSpooler.Dispose();
+			}
 		}
 
 		public override Solid.State.SolidMachine<InstallUI.WizardTrigger> GetInstallWizardStateMachine(InstallerDataSet context)

@@ -85,11 +85,17 @@ namespace DriverInstallWizard.Printer._4100Xe
             // need delay as the spooler does not immediately release the file on stop.
             //
             Thread.Sleep(1000);
-            Utility.DeleteFile(dest);
-            File.Copy(src, dest, true);
-
-            spooler.Start();
-            spooler.WaitForStatus(ServiceControllerStatus.Running);
+            try
+            {
+                Utility.DeleteFile(dest);
+                File.Copy(src, dest, true);
+            }
+            finally
+            {
+                spooler.Start();
+                spooler.WaitForStatus(ServiceControllerStatus.Running);
+                spooler.Dispose();
+            }
         }
 
         /// <summary>

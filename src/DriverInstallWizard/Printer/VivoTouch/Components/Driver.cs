@@ -37,9 +37,9 @@ namespace DriverInstallWizard.Printer.VivoTouch.Components
                 return true;
             // if registry keys are not found then check for Vendor Provided Drivers
             string vendorIsInstalued = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '%{0}%'", "FenmeNo Vivo Touch");
-            ManagementObjectSearcher query = new ManagementObjectSearcher(vendorIsInstalued);
-            ManagementObjectCollection queryResults = query.Get();
-            return queryResults.Count > 0;
+            using (ManagementObjectSearcher query = new ManagementObjectSearcher(vendorIsInstalued))
+            using (ManagementObjectCollection queryResults = query.Get())
+                return queryResults.Count > 0;
         }
 
         /// <summary>

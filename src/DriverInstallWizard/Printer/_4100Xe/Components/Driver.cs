@@ -26,12 +26,12 @@ namespace DriverInstallWizard.Printer._4100Xe.Components
 
         public bool IsInstalled()
         {
-            // Installed when an INF path is recorded, or when WMI lists a driver named exactly the
-            // model (the LIKE has no wildcards).
+            // Installed when an INF path is recorded, or when WMI lists a driver of the model, which
+            // it names "name,version,environment".
             string strKeyPath = "SOFTWARE\\\\FenmeNo Systems\\\\RENMEVAN-4100 Xe";
             if (Utility.GetInfPath(strKeyPath) != "") return true;
 
-            string strQuery = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0}'", Info._modelName);
+            string strQuery = string.Format("SELECT * FROM Win32_PrinterDriver WHERE Name LIKE '{0},%'", Info._modelName);
             ManagementObjectSearcher mqs = new ManagementObjectSearcher(strQuery);
             ManagementObjectCollection mqrs = mqs.Get();
 
