@@ -244,6 +244,7 @@ namespace SetupApiWrapper
 				if ( (success = Native.SetupGetBinaryField( ref _context, fieldnum, bytes, bytes.Length, out requiredSize )) == 0 )
 				{
 					bytes		= null;
+					GetLastError();
 				}
 			}
 			return LastError;
@@ -323,6 +324,10 @@ namespace SetupApiWrapper
 					// Characters after the last zero byte are never added, so an item without its
 					// terminator is dropped.
 					strVals		= list.ToArray();
+				}
+				else
+				{
+					GetLastError();
 				}
 			}
 			return LastError;
