@@ -10,170 +10,6 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using DriverInstallWizard.Interop;
 
-namespace DriverInstallWizard.Printer.Kiaro50
-{
-    /// <summary>
-    /// Detection and removal for the Kiaro 50. The order of the component array is install order,
-    /// and removal walks it in reverse.
-    /// </summary>
-    class Info : DriverInstallWizard.Printer.Info
-    {
-        internal const String _modelName = "FenmeNo Kiaro 50";
-        internal const String _displayName = "FenmeNo Kiaro! 50";
-
-        static protected Component[] components = new Component[]
-        {
-            new Printer.Kiaro50.Components.PortMonitor(),
-            new Printer.Kiaro50.Components.Driver(),
-            new Printer.Kiaro50.Components.Printers(),
-            new Printer.Kiaro50.Components.Utilities(),
-            new Printer.Kiaro50.Components.Media(),
-        };
-
-        public String DisplayName
-        {
-            get { return _displayName; }
-        }
-
-        /// <summary>
-        /// Only components flagged NeededForFullInstall count here; if none were flagged, All would
-        /// return true.
-        /// </summary>
-        public Boolean IsFullInstall()
-        {
-            return components.Where(comp => comp.NeededForFullInstall()).All(comp => comp.IsInstalled());
-        }
-
-        /// <summary>
-        /// This is false whenever the install is full, so the two states never overlap.
-        /// </summary>
-        public Boolean IsPartialInstall()
-        {
-            if (!IsFullInstall())
-                return components.Where(comp => comp.CountsTowardsPartialInstall()).Any(comp => comp.IsInstalled());
-            else
-                return false;
-        }
-
-        public Boolean AreLegacyComponentsInstalled()
-        {
-            return components.Where(comp => comp.CountsTowardsLegacyInstall()).Any(comp => comp.IsInstalled());
-        }
-
-        public String[] InstalledComponentNames()
-        {
-            return components.Where(comp => comp.IsInstalled()).Select(comp => comp.Name).ToArray();
-        }
-
-        /// <summary>
-        /// Each component's own result is ignored. Success is judged afterwards by re-checking that
-        /// neither the full nor the partial state remains.
-        /// </summary>
-        public Boolean Uninstall()
-        {
-            // Reverse order removes printers before the driver and the port monitor last.
-            foreach (Component comp in components.Reverse())
-            {
-                comp.Uninstall();
-            }
-
-            if (IsFullInstall() == false && IsPartialInstall() == false)
-                return true;
-
-            return false;
-        }
-
-        public Boolean PrintersInstalled()
-        {
-            Component comp = new Printer.Kiaro50.Components.Printers();
-            return comp.IsInstalled();
-        }
-    }
-
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
-    internal class Backgrounds {
-        
-        private static global::System.Resources.ResourceManager resourceMan;
-        
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Backgrounds() {
-        }
-        
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
-            get {
-                if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("DriverInstallWizard.Printer.Kiaro50.Backgrounds", typeof(Backgrounds).Assembly);
-                    resourceMan = temp;
-                }
-                return resourceMan;
-            }
-        }
-        
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
-        internal static System.Drawing.Bitmap CommPage {
-            get {
-                object obj = ResourceManager.GetObject("CommPage", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap EthernetSetup {
-            get {
-                object obj = ResourceManager.GetObject("EthernetSetup", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap InstallingPage {
-            get {
-                object obj = ResourceManager.GetObject("InstallingPage", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap PrinterDiscovery {
-            get {
-                object obj = ResourceManager.GetObject("PrinterDiscovery", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap SetupConfirm {
-            get {
-                object obj = ResourceManager.GetObject("SetupConfirm", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap SuccessPage {
-            get {
-                object obj = ResourceManager.GetObject("SuccessPage", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap WelcomePage {
-            get {
-                object obj = ResourceManager.GetObject("WelcomePage", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-    }
-}
-
 namespace DriverInstallWizard.Printer.Kiaro50.Components
 {
     class Driver : Component
@@ -404,15 +240,14 @@ namespace DriverInstallWizard.Printer.Kiaro50.Components
             String monSrc = path + "\\cftnwmon_ql.dll";
             String muiSrc = path + "\\cftnwmui_ql.dll";
             String resSrc = path + "\\cftnwmuires_us_ql.dll";
-            // Despite its name, this is the source for the 32-bit copy, taken from the sibling
-            // 32-bit folder.
-            String cftnwifDest = path + "\\..\\32-bit\\cftnwif_ql.dll";
+            // This is the source for the 32-bit copy, taken from the sibling 32-bit folder.
+            String nwif32Src = path + "\\..\\32-bit\\cftnwif_ql.dll";
 
             Utility.CopyFile(fileSrc, nwif);
             Utility.CopyFile(monSrc, nwmon);
             Utility.CopyFile(muiSrc, nwmui);
             Utility.CopyFile(resSrc, nwmres);
-            Utility.CopyFile(cftnwifDest, nwif32);
+            Utility.CopyFile(nwif32Src, nwif32);
 
             return IsInstalled();
         }
