@@ -610,8 +610,6 @@ namespace DriverInstallWizard.Interop
 
             result = CFTSetParamLAN(lpbyMACAddress, dwIPAddress, ref lanParams);
 
-            int returnValue = Marshal.GetLastWin32Error();
-
             Marshal.FreeHGlobal(lpbyMACAddress);
 
             return result;

@@ -239,15 +239,14 @@ namespace DriverInstallWizard.Printer.Kiaro.Components
             String monSrc = path + "\\cftnwmon_ql.dll";
             String muiSrc = path + "\\cftnwmui_ql.dll";
             String resSrc = path + "\\cftnwmuires_us_ql.dll";
-            // Despite its name, this is the source for the 32-bit copy, taken from the sibling
-            // 32-bit folder.
-            String cftnwifDest = path + "\\..\\32-bit\\cftnwif_ql.dll";
+            // This is the source for the 32-bit copy, taken from the sibling 32-bit folder.
+            String nwif32Src = path + "\\..\\32-bit\\cftnwif_ql.dll";
 
             Utility.CopyFile(fileSrc, nwif);
             Utility.CopyFile(monSrc, nwmon);
             Utility.CopyFile(muiSrc, nwmui);
             Utility.CopyFile(resSrc, nwmres);
-            Utility.CopyFile(cftnwifDest, nwif32);
+            Utility.CopyFile(nwif32Src, nwif32);
 
             return IsInstalled();
         }

@@ -92,9 +92,9 @@ namespace DriverInstallWizard.Printer.Kiaro200
 				{
 					bool needsReboot;
 
-					// The flag value 32 is passed to DriverPackageUninstall, and any reboot
-					// request is discarded.
-					Interop.InteropWrapper.DriverPackageUninstall(path, 32, IntPtr.Zero, out needsReboot);
+					// DRIVER_PACKAGE_DELETE_FILES is passed to DriverPackageUninstall, and any
+					// reboot request is discarded.
+					Interop.InteropWrapper.DriverPackageUninstall(path, Interop.InteropWrapper.DRIVER_PACKAGE_DELETE_FILES, IntPtr.Zero, out needsReboot);
 				}
 
 				// Stop and restart spooler after uninstall

@@ -40,11 +40,11 @@ namespace DriverInstallWizard.Printer.VivoTouch.Components
 
             foreach (ManagementObject mq in mqrs)
             {
-                string rename = "rundll32";
+                string fileName = "rundll32";
                 string args = "";
                 args += "printui.dll,PrintUIEntry /dl ";
                 args += "/n \"" + Convert.ToString(mq["Name"]).Replace("\"", "\\\"") + "\" ";
-                Utility.RunCommand(rename, args);
+                Utility.RunCommand(fileName, args);
             }
 
             return IsInstalled();

@@ -56,8 +56,8 @@ namespace DriverInstallWizard.Printer._8100Xe.Components
             string strInfPath;
             if ((strInfPath = Utility.GetInfPath(strKeyPath)) != "")
             {
-                bool b;
-                InteropWrapper.DriverPackageUninstall(strInfPath, InteropWrapper.DRIVER_PACKAGE_DELETE_FILES, IntPtr.Zero, out b);
+                bool needReboot;
+                InteropWrapper.DriverPackageUninstall(strInfPath, InteropWrapper.DRIVER_PACKAGE_DELETE_FILES, IntPtr.Zero, out needReboot);
             }
             Utility.RestartSpooler();
 
